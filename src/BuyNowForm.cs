@@ -345,7 +345,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
                     buynowhelper.Cancelprocessing();
                     break;
                 case Formstate.ActivateNow:
-                    SetFormSelectLicensingLevel();
+                    SetFormInitial();
                     break;
                 case Formstate.ActivateNowError:
                     SetFormInitial();
@@ -678,6 +678,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
             cancel.Enabled = true;
             cancel.Text = "Close";
             back.Enabled = false;
+            next.Enabled = true;
             formstate = Formstate.Buynowprocessingcomplete;
         }
 

@@ -1,0 +1,182 @@
+namespace TALDANEX.TALDANEXClient.UIHelper
+{
+    using System;
+    using System.Net;
+    using System.Threading;
+    using System.Web.Services.Protocols;
+    using System.Windows.Forms;
+    using Client.TaldanexWebService;
+
+    /// <summary>
+    /// Sends a purchase or a product key to the web service on the form's worker threads. Each
+    /// purchase or key raises one ProcessingComplete or ProcessingFailed event on the form's
+    /// thread, unless Cancelprocessing is called first.
+    /// </summary>
+    public class BuyNowHelper
+    {
+        private readonly Form formReference;
+        private readonly object purchaseLock = new object();
+        // Raised by Cancelprocessing: work that started before it raises no event.
+        private int work;
+        private bool paymentAnswered;
+        private string purchaseInvoice;
+
+        public BuyNowHelper(Form formReference)
+        {
+            this.formReference = formReference;
+        }
+
+        public event EventHandler<ProcessingCompletedEvent> ProcessingComplete;
+
+        public event EventHandler<ProcessingFailedEvent> ProcessingFailed;
+
+        public string RequestedLicenseLevel { get; set; }
+
+        public string RequestedLicenseLevelPrice { get; set; }
+
+        public string Invoice { get; set; }
+
+        /// <summary>
+        /// Sends the purchase and hands its invoice number to Handleprocessing.
+        /// </summary>
+        public void Handlepayment()
+        {
+            int started;
+            string level, price, invoice = null;
+            lock (purchaseLock)
+            {
+                started = work;
+                level = RequestedLicenseLevel;
+                price = RequestedLicenseLevelPrice;
+            }
+            if (level == null)
+            {
+                return;
+            }
+            try
+            {
+                invoice = new Service().PurchaseLicense(level, price);
+            }
+            catch (SoapException ex)
+            {
+                Fail(started, ex.Message, FailureInfo.AlertType.ActivationRefused);
+            }
+            catch (WebException ex)
+            {
+                Fail(started, ex.Message, FailureInfo.AlertType.CommunicationsError);
+            }
+            lock (purchaseLock)
+            {
+                if (started == work)
+                {
+                    purchaseInvoice = invoice;
+                    paymentAnswered = true;
+                    Monitor.PulseAll(purchaseLock);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Waits for this purchase's invoice, then processes it. A purchase that failed has
+        /// already raised its event.
+        /// </summary>
+        public void Handleprocessing()
+        {
+            int started;
+            lock (purchaseLock)
+            {
+                started = work;
+                while (started == work && RequestedLicenseLevel != null && !paymentAnswered)
+                {
+                    Monitor.Wait(purchaseLock);
+                }
+                if (started != work || !paymentAnswered)
+                {
+                    return;
+                }
+                paymentAnswered = false;
+                Invoice = purchaseInvoice;
+            }
+            HandleProcessingInvoice();
+        }
+
+        public void HandleProcessingInvoice()
+        {
+            int started;
+            string invoice, message;
+            lock (purchaseLock)
+            {
+                started = work;
+                invoice = Invoice;
+            }
+            if (invoice == null)
+            {
+                return;
+            }
+            try
+            {
+                message = new Service().ProcessInvoice(invoice);
+            }
+            catch (SoapException ex)
+            {
+                Fail(started, ex.Message, FailureInfo.AlertType.ActivationRefused);
+                return;
+            }
+            catch (WebException ex)
+            {
+                Fail(started, ex.Message, FailureInfo.AlertType.CommunicationsError);
+                return;
+            }
+            Raise(started, delegate { ProcessingComplete?.Invoke(this, new ProcessingCompletedEvent(formReference, message)); });
+        }
+
+        /// <summary>
+        /// Forgets the request, so that work not yet started does nothing, and raises no event for
+        /// work under way.
+        /// </summary>
+        public void Cancelprocessing()
+        {
+            lock (purchaseLock)
+            {
+                work++;
+                RequestedLicenseLevel = null;
+                Invoice = null;
+                paymentAnswered = false;
+                purchaseInvoice = null;
+                Monitor.PulseAll(purchaseLock);
+            }
+        }
+
+        private void Fail(int started, string message, FailureInfo.AlertType alert)
+        {
+            Raise(started, delegate { ProcessingFailed?.Invoke(this, new ProcessingFailedEvent(formReference, new FailureInfo(message, alert))); });
+        }
+
+        /// <summary>
+        /// Raises the event on the form's thread, unless Cancelprocessing came first: both run
+        /// there, so no answer arrives after a cancel.
+        /// </summary>
+        private void Raise(int started, MethodInvoker raise)
+        {
+            MethodInvoker raiseUnlessCancelled = delegate
+            {
+                if (started == CurrentWork())
+                {
+                    raise();
+                }
+            };
+            if (started == CurrentWork())
+            {
+                formReference.BeginInvoke(raiseUnlessCancelled);
+            }
+        }
+
+        private int CurrentWork()
+        {
+            lock (purchaseLock)
+            {
+                return work;
+            }
+        }
+    }
+}
