@@ -16,7 +16,7 @@ namespace TALDANEX.TALDANEXClient.UIHelper
     {
         private readonly Form formReference;
         private readonly object purchaseLock = new object();
-        // Raised by Cancelprocessing: work that started before it raises no event.
+        // Counted up by Cancelprocessing: work that started before it raises no event.
         private int work;
         private bool paymentAnswered;
         private string purchaseInvoice;
