@@ -42,7 +42,7 @@ namespace TALDANEX.TALDANEXClient.UIHelper
         public void Handlepayment()
         {
             int started;
-            string level, price, invoice = null;
+            string level, price, invoice;
             lock (purchaseLock)
             {
                 started = work;
@@ -53,18 +53,7 @@ namespace TALDANEX.TALDANEXClient.UIHelper
             {
                 return;
             }
-            try
-            {
-                invoice = new Service().PurchaseLicense(level, price);
-            }
-            catch (SoapException ex)
-            {
-                Fail(started, ex.Message, FailureInfo.AlertType.ActivationRefused);
-            }
-            catch (WebException ex)
-            {
-                Fail(started, ex.Message, FailureInfo.AlertType.CommunicationsError);
-            }
+            Ask(started, service => service.PurchaseLicense(level, price), out invoice);
             lock (purchaseLock)
             {
                 if (started == work)
@@ -113,21 +102,10 @@ namespace TALDANEX.TALDANEXClient.UIHelper
             {
                 return;
             }
-            try
+            if (Ask(started, service => service.ProcessInvoice(invoice), out message))
             {
-                message = new Service().ProcessInvoice(invoice);
+                Raise(started, delegate { ProcessingComplete?.Invoke(this, new ProcessingCompletedEvent(formReference, message)); });
             }
-            catch (SoapException ex)
-            {
-                Fail(started, ex.Message, FailureInfo.AlertType.ActivationRefused);
-                return;
-            }
-            catch (WebException ex)
-            {
-                Fail(started, ex.Message, FailureInfo.AlertType.CommunicationsError);
-                return;
-            }
-            Raise(started, delegate { ProcessingComplete?.Invoke(this, new ProcessingCompletedEvent(formReference, message)); });
         }
 
         /// <summary>
@@ -147,6 +125,29 @@ namespace TALDANEX.TALDANEXClient.UIHelper
             }
         }
 
+        /// <summary>
+        /// Calls the web service; a refusal or a service that cannot be reached raises
+        /// ProcessingFailed and leaves the answer null.
+        /// </summary>
+        private bool Ask(int started, Func<Service, string> call, out string answer)
+        {
+            answer = null;
+            try
+            {
+                answer = call(new Service());
+                return true;
+            }
+            catch (SoapException ex)
+            {
+                Fail(started, ex.Message, FailureInfo.AlertType.ActivationRefused);
+            }
+            catch (WebException ex)
+            {
+                Fail(started, ex.Message, FailureInfo.AlertType.CommunicationsError);
+            }
+            return false;
+        }
+
         private void Fail(int started, string message, FailureInfo.AlertType alert)
         {
             Raise(started, delegate { ProcessingFailed?.Invoke(this, new ProcessingFailedEvent(formReference, new FailureInfo(message, alert))); });
@@ -158,16 +159,15 @@ namespace TALDANEX.TALDANEXClient.UIHelper
         /// </summary>
         private void Raise(int started, MethodInvoker raise)
         {
-            MethodInvoker raiseUnlessCancelled = delegate
-            {
-                if (started == CurrentWork())
-                {
-                    raise();
-                }
-            };
             if (started == CurrentWork())
             {
-                formReference.BeginInvoke(raiseUnlessCancelled);
+                formReference.BeginInvoke(new MethodInvoker(delegate
+                {
+                    if (started == CurrentWork())
+                    {
+                        raise();
+                    }
+                }));
             }
         }
 

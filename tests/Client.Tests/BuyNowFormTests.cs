@@ -5,7 +5,6 @@ namespace TALDANEX.TALDANEXClient.Tests
     using System.Linq;
     using System.Net;
     using System.Net.Sockets;
-    using System.Text.RegularExpressions;
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
@@ -49,6 +48,14 @@ namespace TALDANEX.TALDANEXClient.Tests
             return form.Controls.Find("LicenseSelection", true).Where(c => c.Visible).Select(c => c.Text).ToArray();
         }
 
+        private void SendKey(string key)
+        {
+            Find<RadioButton>(form, "enterProductKeyRadio").Checked = true;
+            Click("next");
+            Find<TextBox>(form, "productKey").Text = key;
+            Click("next");
+        }
+
         private string FailureText()
         {
             TextBox failure = Find<TextBox>(form, "failureLabel");
@@ -88,7 +95,7 @@ namespace TALDANEX.TALDANEXClient.Tests
             Click("next");
             Assert.Equal("Waiting for payment confirmation...", Find<Label>(form, "processingLabel").Text);
             WaitFor(() => FailureText() != null);
-            Assert.Matches(new Regex(@"^There was a problem with your product activation\. Invoice \d+ has not been paid\.$"), FailureText());
+            Assert.Matches(@"^There was a problem with your product activation\. Invoice \d+ has not been paid\.$", FailureText());
             Assert.Equal("Close", Find<Button>(form, "cancel").Text);
             Assert.False(Find<Button>(form, "back").Enabled);
             Assert.False(Find<Button>(form, "next").Enabled);
@@ -158,10 +165,7 @@ namespace TALDANEX.TALDANEXClient.Tests
             TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
             silent.Start();
             WebServiceUrl = "http://" + silent.LocalEndpoint + "/Service.asmx";
-            Find<RadioButton>(form, "enterProductKeyRadio").Checked = true;
-            Click("next");
-            Find<TextBox>(form, "productKey").Text = "ABC-123";
-            Click("next");
+            SendKey("ABC-123");
             BuyNowHelper helper = Field<BuyNowHelper>(form, "buynowhelper");
             EventHandler<ProcessingCompletedEvent> complete = Field<EventHandler<ProcessingCompletedEvent>>(helper, "ProcessingComplete");
             Task confirmed = Task.Run(() => complete(helper, new ProcessingCompletedEvent(form, "Product key activated.")));
@@ -182,10 +186,7 @@ namespace TALDANEX.TALDANEXClient.Tests
             bool late = false;
             BuyNowHelper helper = Field<BuyNowHelper>(form, "buynowhelper");
             helper.ProcessingFailed += delegate { late = true; };
-            Find<RadioButton>(form, "enterProductKeyRadio").Checked = true;
-            Click("next");
-            Find<TextBox>(form, "productKey").Text = "ABC-123";
-            Click("next");
+            SendKey("ABC-123");
             Thread.Sleep(30);
             Click("cancel");
             Assert.True(form.IsDisposed);

@@ -55,19 +55,14 @@ namespace TALDANEX.TALDANEXClient.Tests
         /// </summary>
         internal static void WaitFor(Func<bool> condition)
         {
-            DateTime end = DateTime.Now.AddSeconds(15);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
+            Pump(15000, condition);
             Assert.True(condition());
         }
 
-        internal static void Pump(int milliseconds)
+        internal static void Pump(int milliseconds, Func<bool> until = null)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (DateTime.Now < end)
+            while (DateTime.Now < end && (until == null || !until()))
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
