@@ -388,7 +388,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
             next.Enabled = true;
             this.BackgroundImage = Resource.activation_options;
             formstate = Formstate.Initial;
-            Name = "Activation Options";
+            Text = "Activation Options";
         }
 
         private void SetFormSelectLicensingLevel()
@@ -396,7 +396,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
             int offset = 0;            
             bool first = true;
             HideMiddlePanelControls();
-            Name = "Select a License Level";
+            Text = "Select a License Level";
             this.BackgroundImage = Resource.select_license;
             // Trial levels are skipped. Each listed level takes 70 pixels: radio buttons sit at y
             // = 105, 175, 245 and their descriptions at y = 130, 200, 270.
@@ -466,7 +466,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
             Thread t2 = new Thread(new ThreadStart(buynowhelper.Handleprocessing));
             t2.Start();
             HideMiddlePanelControls();
-            this.Name = "Purchase a Product Key";
+            this.Text = "Purchase a Product Key";
             this.BackgroundImage = Resource.purchase_key;
             PictureBox pb = new PictureBox();
             pb.Anchor = AnchorStyles.None;
@@ -498,7 +498,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
         {
             string invoice = null;                        
             HideMiddlePanelControls();
-            Name = "Enter a Product Key";
+            Text = "Enter a Product Key";
             this.BackgroundImage = Resource.enter_key;
             foreach (Control c in middlePanel.Controls)
             {
@@ -541,7 +541,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
         private void SetFormActivateNow()
         {
             HideMiddlePanelControls();
-            Name = "Enter a Product Key";
+            Text = "Enter a Product Key";
             this.BackgroundImage = Resource.enter_key;
             Label webicon = new Label();
             webicon.Anchor = AnchorStyles.None;
@@ -610,6 +610,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
                 // padding are added. For example, a measured height of 30 gives a box 80 pixels
                 // tall.
                 SizeF textSize = grfx.MeasureString(tb.Text, tb.Font, 300);
+                grfx.Dispose();
                 tb.Size = new Size(300, (int)textSize.Height + 50);
                 tb.Visible = true;
                 middlePanel.Controls.Add(tb);
@@ -640,7 +641,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
                 formstate = Formstate.ActivateNowError;
             }
             BackgroundImage = Resource.activation_unsuccessful;
-            Name = "Activation Unsuccesful";
+            Text = "Activation Unsuccesful";
             next.Enabled = false;
             cancel.Enabled = true;
         }
@@ -652,7 +653,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
         private void SetFormBuyNowProcessingComplete(string message)
         {
             HideMiddlePanelControls();
-            Name = "Activation Complete";
+            Text = "Activation Complete";
             this.BackgroundImage = Resource.activation_complete;
             Label l = new Label();
             l.Anchor = AnchorStyles.None;
@@ -690,6 +691,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
         {
             Graphics graphics = CreateGraphics();
             SizeF textSize = graphics.MeasureString(label.Text, label.Font);
+            graphics.Dispose();
             label.Location = new System.Drawing.Point((label.Parent.Width - Convert.ToInt32(textSize.Width))/2, label.Location.Y);
         }
 

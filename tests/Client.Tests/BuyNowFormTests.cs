@@ -170,7 +170,7 @@ namespace TALDANEX.TALDANEXClient.Tests
             EventHandler<ProcessingCompletedEvent> complete = Field<EventHandler<ProcessingCompletedEvent>>(helper, "ProcessingComplete");
             Task confirmed = Task.Run(() => complete(helper, new ProcessingCompletedEvent(form, "Product key activated.")));
             WaitFor(() => confirmed.IsCompleted);
-            Assert.Equal("Activation Complete", form.Name);
+            Assert.Equal("Activation Complete", form.Text);
             Assert.Equal("Product key activated.", Find<Label>(form, "completionLabel").Text);
             Assert.Equal("Register", Find<Button>(form, "next").Text);
             bool hidden = false;
