@@ -73,8 +73,6 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
             buynowhelper.ProcessingFailed += new EventHandler<ProcessingFailedEvent>(ProccessingFailed);
             this.Closing += new System.ComponentModel.CancelEventHandler(BuyNowForm_Closing);
             formstate = Formstate.Initial;
-
-            formstate = Formstate.Initial;
             // Without payment settings the form cannot be built. The user is shown the message,
             // and construction then ends with DataStoreAppConfigException.
             if (dataStore.PaymentSettings == null)
@@ -85,10 +83,10 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
                 throw new DataStoreAppConfigException(s);
             }
         }
+        #endregion
 		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
-        #endregion
 		protected override void Dispose( bool disposing )
 		{
 			if( disposing )
