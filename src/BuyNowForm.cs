@@ -502,8 +502,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
             {
                 if (c.Name == "productKey")
                 {
-                    TextBox tb = (TextBox)c;
-                    invoice = tb.Text;
+                    invoice = c.Text;
                 }
             }
             PictureBox pb = new PictureBox();
@@ -527,8 +526,7 @@ namespace TALDANEX.TALDANEXClient.TALDANEXForms
             middlePanel.Controls.Add(webicon);
             CenterLabel(webicon);
             buynowhelper.Invoice = invoice;
-            ThreadStart ts = new ThreadStart(buynowhelper.HandleProcessingInvoice);
-            Thread t = new Thread(ts);
+            Thread t = new Thread(new ThreadStart(buynowhelper.HandleProcessingInvoice));
             t.Start();
             next.Enabled = false;
             back.Enabled = false;
